@@ -1,0 +1,8 @@
+namespace BelbeTro.Mobile.Interfaces
+{
+    public interface IAppVersion
+    {
+        string GetVersion();
+        int GetBuild();
+    }
+}

@@ -1,0 +1,7 @@
+namespace BelbeTro.Mobile.Interfaces
+{
+    public interface IFileHelper
+    {
+        string GetLocalFilePath(string filename);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Xam.Plugin.WebView.Abstractions.Enumerations
+{
+    public enum WebViewContentType
+    {
+        Internet,
+        StringData,
+        LocalFile
+    }
+}
