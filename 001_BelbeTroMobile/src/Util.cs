@@ -68,7 +68,7 @@ namespace BelbeTro.Mobile
         /// <param name="messageText">The message text.</param>
         /// <param name="buttonType">Type of the button.</param>
         /// <returns>System.String.</returns>
-        public static async Task<string> OpenAlertDialogView(string messageText, string buttonType)
+        public static async Task<string> OpenAlertDialogView(string messageText, string buttonType = "ok")
         {
             // Any button type other than "retry", including "ok", gets the OK label. A null
             // buttonType throws inside the try, and the method then returns "".
@@ -156,6 +156,14 @@ namespace BelbeTro.Mobile
             }
             return new Thickness(left, top, right, App.iOSDefaultPadding.Bottom);
         }
+        /// <summary>
+        /// Gets the color of the status bar text for the current user's theme, 0 with no user.
+        /// </summary>
+        public static System.Drawing.Color GetStatusBarTextColor()
+        {
+            return GetStatusBarTextColor(App.CurrentUser?.ThemeId ?? 0);
+        }
+
         /// <summary>
         /// Gets the color of the status bar text.
         /// </summary>

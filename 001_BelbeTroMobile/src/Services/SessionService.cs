@@ -9,7 +9,7 @@ using BelbeTro.Mobile.Code.Entities;
 using BelbeTro.Mobile.Database;
 using BelbeTro.MobileClient.Entities;
 using Xamarin.Forms;
-using static Settings;
+using static BelbeTro.Mobile.Settings;
 
 namespace BelbeTro.Mobile.Services
 {

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BelbeTro.Mobile
+{
+    /// <summary>
+    /// The spinner of the login and main pages.
+    /// </summary>
+    public class CustomActivityIndicator : ActivityIndicator
+    {
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BelbeTro.Mobile;
+using BelbeTro.Mobile.Database;
+using BelbeTro.Mobile.Views;
+using BelbeTro.Mobile.Views.MenuSubViews;
+using BelbeTro.Stubs.Host;
+using BelbeTro.Stubs.Server;
+using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
+using Xam.Plugin.WebView.Abstractions;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BelbeTro.Mobile.Tests
+{
+    /// <summary>
+    /// Each test gets its own server stand-in on a free port with a copy of its data, a new
+    /// SQLite database, and the phone host that starts the app.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected const string WhiteLabel = "com.belbetro.mobile.demo";
+        protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "belbetro-test-" + Guid.NewGuid().ToString("N"));
+        protected readonly ApiServer Server;
+        protected readonly PhoneHost Host;
+
+        protected AppTest()
+        {
+            Directory.CreateDirectory(DataDir);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ServerData")))
+                File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
+            Server = new ApiServer(new[] { "--urls", "http://127.0.0.1:0" }, DataDir);
+            Server.App.StartAsync().Wait();
+            Settings.BaseUrl = Server.App.Urls.First() + "/";
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "TreedTrackingDb.db3"));
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
+            App.SetWhiteLabel(WhiteLabel);
+            Host = new PhoneHost(Path.Combine(DataDir, "files"));
+            Host.Invoke(() => SQLiteHelper.GetAllLangPackData(true));
+        }
+
+        public void Dispose()
+        {
+            Host.Dispose();
+            Server.App.StopAsync().Wait();
+            Directory.Delete(DataDir, true);
+        }
+
+        /// <summary>Changes the server's data file, as editing it while the server runs.</summary>
+        protected void EditData(Action<JObject> edit)
+        {
+            var file = Path.Combine(DataDir, "data.json");
+            var data = JObject.Parse(File.ReadAllText(file));
+            edit(data);
+            File.WriteAllText(file, data.ToString());
+        }
+
+        protected void WaitFor(Func<bool> condition, string what)
+        {
+            for (var deadline = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < deadline; Thread.Sleep(20))
+                if (Host.Invoke(condition))
+                    return;
+            Assert.Fail("timed out waiting for " + what);
+        }
+
+        protected Page CurrentPage => ((NavigationPage)Host.App.MainPage).CurrentPage;
+
+        /// <summary>Starts the app and signs in through the login page.</summary>
+        protected MainPage SignIn(string username = "driver", string password = "driver123")
+        {
+            Host.Start(WhiteLabel);
+            Host.Invoke(() =>
+            {
+                var model = (ViewModels.LoginViewModel)CurrentPage.BindingContext;
+                model.UserAccounts.Username = username;
+                model.UserAccounts.Password = password;
+                model.LoginCommand.Execute(null);
+            });
+            WaitFor(() => CurrentPage is MasterDetailPageMain, "the main screen");
+            return Host.Invoke(() => (MainPage)((NavigationPage)((MasterDetailPageMain)CurrentPage).Detail).CurrentPage);
+        }
+
+        protected FormsWebView WebView(MainPage page) => Host.Invoke(() => page.FindByName<FormsWebView>("mp_webview"));
+
+        protected T Find<T>(Element element, string name) where T : Element => Host.Invoke(() => element.FindByName<T>(name));
+
+        protected void Tap(View view) => Host.Invoke(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
+
+        /// <summary>Waits for a dialog and gives its text.</summary>
+        protected string DialogText()
+        {
+            WaitFor(() => PopupNavigation.Instance.PopupStack.Count > 0, "a dialog");
+            return Host.Invoke(() => ((AlertDialogView)PopupNavigation.Instance.PopupStack.Last().Content).FindByName<Label>("TitleLabel").Text);
+        }
+
+        /// <summary>Taps the top dialog's button and waits for the dialog to close.</summary>
+        protected void CloseDialog()
+        {
+            DialogText();
+            var count = PopupNavigation.Instance.PopupStack.Count;
+            Host.Invoke(() => ((IButtonController)((AlertDialogView)PopupNavigation.Instance.PopupStack.Last().Content).FindByName<Button>("OKButton")).SendClicked());
+            WaitFor(() => PopupNavigation.Instance.PopupStack.Count < count, "the dialog to close");
+        }
+    }
+}
