@@ -37,10 +37,21 @@ namespace BelbeTro.Mobile.Tests
             Server = new ApiServer(new[] { "--urls", "http://127.0.0.1:0" }, DataDir);
             Server.App.StartAsync().Wait();
             Settings.BaseUrl = Server.App.Urls.First() + "/";
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "TreedTrackingDb.db3"));
             Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
+            Plugin.Permissions.CrossPermissions.Current.SetStatus<Plugin.Permissions.LocationWhenInUsePermission>(Plugin.Permissions.Abstractions.PermissionStatus.Granted);
+            Plugin.Permissions.CrossPermissions.Current.SetStatus<Plugin.Permissions.StoragePermission>(Plugin.Permissions.Abstractions.PermissionStatus.Granted);
+            Plugin.Geolocator.CrossGeolocator.Current.SetPosition(null);
             App.SetWhiteLabel(WhiteLabel);
             Host = new PhoneHost(Path.Combine(DataDir, "files"));
+            NewDatabase();
+        }
+
+        /// <summary>
+        /// A fresh install: no database, and the login language pack fetched from the server.
+        /// </summary>
+        protected void NewDatabase()
+        {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "TreedTrackingDb.db3"));
             Host.Invoke(() => SQLiteHelper.GetAllLangPackData(true));
         }
 
@@ -91,11 +102,13 @@ namespace BelbeTro.Mobile.Tests
 
         protected void Tap(View view) => Host.Invoke(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
 
+        protected AlertDialogView Dialog => (AlertDialogView)PopupNavigation.Instance.PopupStack.Last().Content;
+
         /// <summary>Waits for a dialog and gives its text.</summary>
         protected string DialogText()
         {
             WaitFor(() => PopupNavigation.Instance.PopupStack.Count > 0, "a dialog");
-            return Host.Invoke(() => ((AlertDialogView)PopupNavigation.Instance.PopupStack.Last().Content).FindByName<Label>("TitleLabel").Text);
+            return Host.Invoke(() => Dialog.FindByName<Label>("TitleLabel").Text);
         }
 
         /// <summary>Taps the top dialog's button and waits for the dialog to close.</summary>
@@ -103,7 +116,7 @@ namespace BelbeTro.Mobile.Tests
         {
             DialogText();
             var count = PopupNavigation.Instance.PopupStack.Count;
-            Host.Invoke(() => ((IButtonController)((AlertDialogView)PopupNavigation.Instance.PopupStack.Last().Content).FindByName<Button>("OKButton")).SendClicked());
+            Host.Invoke(() => ((IButtonController)Dialog.FindByName<Button>("OKButton")).SendClicked());
             WaitFor(() => PopupNavigation.Instance.PopupStack.Count < count, "the dialog to close");
         }
     }
