@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -26,7 +27,7 @@ namespace BelbeTro.Mobile.Tests
     {
         protected const string WhiteLabel = "com.belbetro.mobile.demo";
         protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "belbetro-test-" + Guid.NewGuid().ToString("N"));
-        protected readonly ApiServer Server;
+        protected ApiServer Server;
         protected readonly PhoneHost Host;
 
         protected AppTest()
@@ -34,9 +35,7 @@ namespace BelbeTro.Mobile.Tests
             Directory.CreateDirectory(DataDir);
             foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ServerData")))
                 File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
-            Server = new ApiServer(new[] { "--urls", "http://127.0.0.1:0" }, DataDir);
-            Server.App.StartAsync().Wait();
-            Settings.BaseUrl = Server.App.Urls.First() + "/";
+            StartServer();
             Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
             Plugin.Permissions.CrossPermissions.Current.SetStatus<Plugin.Permissions.LocationWhenInUsePermission>(Plugin.Permissions.Abstractions.PermissionStatus.Granted);
             Plugin.Permissions.CrossPermissions.Current.SetStatus<Plugin.Permissions.StoragePermission>(Plugin.Permissions.Abstractions.PermissionStatus.Granted);
@@ -44,6 +43,15 @@ namespace BelbeTro.Mobile.Tests
             App.SetWhiteLabel(WhiteLabel);
             Host = new PhoneHost(Path.Combine(DataDir, "files"));
             NewDatabase();
+        }
+
+        /// <summary>A new server on the same data, which knows no session.</summary>
+        protected void StartServer()
+        {
+            Server?.App.StopAsync().Wait();
+            Server = new ApiServer(new[] { "--urls", "http://127.0.0.1:0" }, DataDir);
+            Server.App.StartAsync().Wait();
+            Settings.BaseUrl = Server.App.Urls.First() + "/";
         }
 
         /// <summary>
@@ -115,9 +123,17 @@ namespace BelbeTro.Mobile.Tests
         protected void CloseDialog()
         {
             DialogText();
-            var count = PopupNavigation.Instance.PopupStack.Count;
-            Host.Invoke(() => ((IButtonController)Dialog.FindByName<Button>("OKButton")).SendClicked());
-            WaitFor(() => PopupNavigation.Instance.PopupStack.Count < count, "the dialog to close");
+            var dialog = Host.Invoke(() => Dialog);
+            Host.Invoke(() => ((IButtonController)dialog.FindByName<Button>("OKButton")).SendClicked());
+            WaitFor(() => !PopupNavigation.Instance.PopupStack.Any(popup => popup.Content == dialog), "the dialog to close");
+        }
+
+        /// <summary>Lets the site answer the scripts injected into the page's web view, and records them.</summary>
+        protected List<string> Scripts(MainPage page, Func<string, string> answer = null)
+        {
+            var scripts = new List<string>();
+            Host.Invoke(() => WebView(page).ScriptHandler = script => { scripts.Add(script); return answer?.Invoke(script); });
+            return scripts;
         }
     }
 }

@@ -80,8 +80,7 @@ namespace BelbeTro.Mobile.Tests
         public void CountersRotateSessionAndThemeAndRefreshMenuLogoAndLanguagePack()
         {
             var page = SignIn();
-            var scripts = new List<string>();
-            Host.Invoke(() => WebView(page).ScriptHandler = script => { scripts.Add(script); return null; });
+            var scripts = Scripts(page);
             var oldSession = App.CurrentUser.SessionId;
             EditData(data =>
             {
@@ -100,6 +99,7 @@ namespace BelbeTro.Mobile.Tests
                 Assert.Equal("Home", MenuTexts().First());
                 Util.OpenAlertDialogView("Theme 7");
             });
+            Assert.False(Services.SessionService.IsSessionValid(App.CurrentUser.UserIdGuid, oldSession).Result);
             Assert.Equal("Theme 7", DialogText());
             Assert.Equal(Color.FromHex("#000000"), Host.Invoke(() => Dialog.FindByName<Label>("TitleLabel").TextColor));
             CloseDialog();

@@ -13,14 +13,19 @@ namespace BelbeTro.Mobile.Tests
             Assert.IsType<LoginPage>(CurrentPage);
             Assert.Equal(WhiteLabel, Settings.WhiteLabel);
             Assert.True(App.CounterStopWatch.IsRunning && App.SessionStopWatch.IsRunning);
+            Host.Invoke(() => new App("belbetro.mobile.demo"));
+            Assert.Equal("", Settings.WhiteLabel);
         }
 
         [Fact]
-        public void SignInOpensMainScreen()
+        public void StartWithoutLoginPageOpensMainScreenOnStoredSession()
         {
-            var page = SignIn();
-            Assert.Equal("driver", App.CurrentUser.Username);
-            WaitFor(() => WebView(page).IsVisible, "the page to load");
+            SignIn();
+            App.LoadLoginPage = false;
+            var start = Host.Invoke(() => new App(WhiteLabel).MainPage);
+            App.LoadLoginPage = true;
+            Assert.IsType<Views.MenuSubViews.MasterDetailPageMain>(((NavigationPage)start).CurrentPage);
         }
+
     }
 }
