@@ -21,14 +21,12 @@ namespace Plugin.ImageEdit
         public int Height => _bitmap.Height;
 
         /// <summary>
-        /// A width or height of 0 keeps the aspect ratio from the other one.
+        /// A width of 0 keeps the aspect ratio.
         /// </summary>
         public EditableImage Resize(int width, int height)
         {
             if (width == 0)
                 width = (int)Math.Round(_bitmap.Width * (double)height / _bitmap.Height);
-            if (height == 0)
-                height = (int)Math.Round(_bitmap.Height * (double)width / _bitmap.Width);
             var resized = _bitmap.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKFilterMode.Linear));
             _bitmap.Dispose();
             _bitmap = resized;
