@@ -67,8 +67,10 @@ namespace BelbeTro.Mobile.Tests
             WaitFor(() => Visible(page, "ico_msg_active") && Visible(page, "ico_alert"), "the counters");
             EditData(data => { data["Users"][0]["UnreadMessageCount"] = 0; data["Users"][0]["UnReadAlertQueueCount"] = 4; });
 
-            Tap(Find<IconLabel>(page, "ico_msg"));
+            var spinner = page.FindByName<CustomActivityIndicator>("mp_progress");
+            Assert.True(Host.Invoke(() => { Tap(page.FindByName<IconLabel>("ico_msg")); return spinner.IsVisible && spinner.IsRunning; }));
             Assert.Equal(Filled(Settings.MessagingUrl), Host.Invoke(() => WebView(page).Source));
+            WaitFor(() => !spinner.IsVisible, "the spinner to hide");
             WaitFor(() => Visible(page, "ico_msg") && Visible(page, "ico_alert_active") && !Visible(page, "ico_alert"), "the counters to switch");
             Tap(Find<IconLabel>(page, "ico_alert"));
             Assert.Equal(Filled(Settings.NotificationUrl.Replace("[alertQueueId]", "0")), Host.Invoke(() => WebView(page).Source));

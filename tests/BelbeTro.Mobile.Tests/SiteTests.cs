@@ -64,6 +64,7 @@ namespace BelbeTro.Mobile.Tests
                 WaitFor(() => scripts.Any(script => script.StartsWith("AppPushHandler(")), "the download return");
                 var aid = (string)Pushed(scripts.Last())["Object"]["aid"];
                 Assert.Equal("DownloadAttachmentReturn", (string)Pushed(scripts.Last())["Action"]);
+                Assert.DoesNotContain("AppSessionInvalidInitial()", scripts);
                 scripts.Clear();
                 return aid;
             }
@@ -72,7 +73,6 @@ namespace BelbeTro.Mobile.Tests
             Assert.Equal("Delivery note 7: 12 pallets, signed.\n", File.ReadAllText(Path.Combine(DataDir, "files", "delivery-note-7.txt")));
             Assert.Equal("3", Follow("PointAttachmentDownloadAttachment/3"));
             Assert.Equal("Point 3: gate code 4821.\n", File.ReadAllText(Path.Combine(DataDir, "files", "point-3.txt")));
-            Assert.DoesNotContain("AppSessionInvalidInitial()", scripts);
 
             Assert.Equal("99", Follow("DownloadAttachment/99", "The file could not be downloaded."));
             CrossPermissions.Current.SetStatus<StoragePermission>(PermissionStatus.Denied);
