@@ -3,7 +3,8 @@
 // that the app carries. There is no browser and no script engine: a navigation raises
 // OnNavigationStarted and, unless cancelled, the page counts as loaded (OnContentLoaded). Each
 // injected script goes to ScriptHandler, the loaded page's part, which answers it (null when
-// none is set); CallLocalCallback is the page calling one of the app's callbacks.
+// none is set) on a later turn of the main loop, as a browser answers later; CallLocalCallback is
+// the page calling one of the app's callbacks.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -54,7 +55,12 @@ namespace Xam.Plugin.WebView.Abstractions
                 Device.BeginInvokeOnMainThread(() => OnContentLoaded?.Invoke(this, EventArgs.Empty));
         }
 
-        public Task<string> InjectJavascriptAsync(string js) => Task.FromResult(ScriptHandler?.Invoke(js));
+        public Task<string> InjectJavascriptAsync(string js)
+        {
+            var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Device.BeginInvokeOnMainThread(() => answer.SetResult(ScriptHandler?.Invoke(js)));
+            return answer.Task;
+        }
 
         public void AddLocalCallback(string functionName, Action<string> action) => _localCallbacks[functionName] = action;
 

@@ -60,6 +60,8 @@ namespace BelbeTro.Mobile.Tests
         {
             var page = SignIn();
             var scripts = Scripts(page, script => script.StartsWith("AppSessionStatus(") ? "Invalid" : null);
+            var offMainThread = false;
+            Host.Invoke(() => WebView(page).PropertyChanged += (sender, e) => offMainThread |= e.PropertyName == "Source" && Xamarin.Forms.Device.IsInvokeRequired);
             Host.Invoke(() =>
             {
                 Host.App.SendSleep();
@@ -70,6 +72,7 @@ namespace BelbeTro.Mobile.Tests
             });
             WaitFor(() => scripts.Contains("AppSessionInvalidInitial()"), "the reload");
             Assert.Equal($"AppSessionStatus('{App.CurrentUser.UserIdGuid}', '{App.CurrentUser.SessionId}')", scripts.First());
+            Assert.False(offMainThread);
         }
     }
 }

@@ -71,9 +71,8 @@ namespace BelbeTro.Mobile.Views
                 // The page script receives the user guid and session id as quoted JavaScript
                 // string arguments; the site answers "Invalid" when it no longer recognises them.
                 var script = String.Format("AppSessionStatus('{0}', '{1}')", App.CurrentUser.UserIdGuid, App.CurrentUser.SessionId);                
-                // ConfigureAwait(false) may resume off the main thread; Reload then updates UI
-                // controls from there.
-                var retval = await mp_webview.InjectJavascriptAsync(script).ConfigureAwait(false);                
+                // The answer is awaited on the main thread, since Reload updates UI controls.
+                var retval = await mp_webview.InjectJavascriptAsync(script);                
                 if (retval == "Invalid")
                 {
                     Reload(false);
