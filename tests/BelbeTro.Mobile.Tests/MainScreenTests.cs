@@ -24,6 +24,8 @@ namespace BelbeTro.Mobile.Tests
         {
             var page = SignIn();
             WaitFor(() => !page.FindByName<CustomActivityIndicator>("mp_progress").IsVisible, "the spinner to hide");
+            EditData(data => data["Users"][0]["UnReadAlertQueueCount"] = 1);
+            MainPage managerPage = null;
             Host.Invoke(() =>
             {
                 Assert.Equal(Filled(Settings.WelcomeUrl), WebView(page).Source);
@@ -37,7 +39,7 @@ namespace BelbeTro.Mobile.Tests
                 var manager = SQLiteHelper.GetCurrentUserData();
                 manager.UserTypeId = 16;
                 StoreUser(manager);
-                var managerPage = new MainPage(Site);
+                managerPage = new MainPage(Site);
                 Assert.False(Visible(managerPage, "ico_msg"));
                 Assert.False(Visible(managerPage, "ico_driver"));
                 manager.UserTypeId = 10;
@@ -48,6 +50,9 @@ namespace BelbeTro.Mobile.Tests
                 StoreUser(manager);
                 Assert.True(Visible(new MainPage(Site), "ico_msg"));
             });
+            // The counters keep the message icons hidden from a user of type 16.
+            WaitFor(() => Visible(managerPage, "ico_alert_active"), "the counters");
+            Host.Invoke(() => Assert.False(Visible(managerPage, "ico_msg") || Visible(managerPage, "ico_msg_active")));
         }
 
         void StoreUser(MobileClient.Entities.MobileUser user) =>

@@ -20,6 +20,7 @@ namespace BelbeTro.Mobile.Views
 	public partial class MainPage : ContentPage
 	{
 		bool _reloadIsRetry = false;
+		bool _showMessageIcon = false;
 		static bool _lock = false;
 		string _url = "";
 		public MainPage (string url)
@@ -38,6 +39,7 @@ namespace BelbeTro.Mobile.Views
             {
                 if (_user.UserTypeId != 16)
                 {
+                    _showMessageIcon = true;
                     ico_msg.IsVisible = true;
                 }
             }
@@ -326,16 +328,17 @@ namespace BelbeTro.Mobile.Views
         public void SetIconColours(int unreadMessageCount, int unReadAlertQueueCount)
         {
             // The plain and active icons share a grid cell; exactly one of each pair is visible at
-            // a time. Counts of zero or less show the plain icon.
+            // a time, and neither message icon for a user the constructor hides it from. Counts of
+            // zero or less show the plain icon.
             if (unreadMessageCount > 0)
             {
                 ico_msg.IsVisible = false;
-                ico_msg_active.IsVisible = true;
+                ico_msg_active.IsVisible = _showMessageIcon;
             }
             else
             {
                 ico_msg_active.IsVisible = false;
-                ico_msg.IsVisible = true;
+                ico_msg.IsVisible = _showMessageIcon;
             }
 
             if (unReadAlertQueueCount > 0)
