@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using BelbeTro.Mobile.Database;
+using BelbeTro.Mobile.Interfaces;
 using BelbeTro.Mobile.Services;
 using BelbeTro.Mobile.Views;
 
@@ -180,7 +181,7 @@ namespace BelbeTro.Mobile
                         // Signs in again with the stored credentials. The result's Error flag
                         // becomes the return value, so a successful sign-in keeps the user where
                         // they are.
-                        directToLogin = (await LoginService.Login(user.Username, user.Password, (int)BelbeTro.MobileClient.Enumerations.WebService.LogoutType.LOGOUT_REASON_SESSION_EXPIRED)).Error;
+                        directToLogin = (await LoginService.Login(user.Username, DependencyService.Get<ISecureStorage>().Get("Password"), (int)BelbeTro.MobileClient.Enumerations.WebService.LogoutType.LOGOUT_REASON_SESSION_EXPIRED)).Error;
 
                         if (directToLogin && suppressmsg)
                         {

@@ -1,5 +1,6 @@
 // Stand-ins for the phone's platform services that the app asks DependencyService for.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using BelbeTro.Mobile;
 using BelbeTro.Mobile.Code;
@@ -56,5 +57,20 @@ namespace BelbeTro.Stubs.Host
         public string GetVersion() => _version.ToString(3);
 
         public int GetBuild() => _version.Revision;
+    }
+
+    /// <summary>
+    /// The phone's secure storage; a keystore keeps its values encrypted, and here they are kept in
+    /// memory, so they end with the host.
+    /// </summary>
+    class SecureStorage : ISecureStorage
+    {
+        readonly ConcurrentDictionary<string, string> _values = new ConcurrentDictionary<string, string>();
+
+        public string Get(string key) => _values.TryGetValue(key, out var value) ? value : null;
+
+        public void Set(string key, string value) => _values[key] = value;
+
+        public void Remove(string key) => _values.TryRemove(key, out _);
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for the phone's platform (Xamarin.Forms' Android platform and renderers), which does
 // not run here. It starts the app, runs one main thread for what the app hands it
 // (BeginInvokeOnMainThread, StartTimer, awaits), registers the platform services the app asks
-// DependencyService for, sends Appearing and Disappearing as a renderer does, and prints its
-// screen: each page that appears and the text of each dialog that opens.
+// DependencyService for (files, version, secure storage), sends Appearing and Disappearing as a
+// renderer does, and prints its screen: each page that appears and the text of each dialog that
+// opens.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,6 +37,7 @@ namespace BelbeTro.Stubs.Host
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IFileHelperService>(new FileHelperService(folder));
             DependencyService.RegisterSingleton<IAppVersion>(new AppVersion());
+            DependencyService.RegisterSingleton<ISecureStorage>(new SecureStorage());
             _mainThread = new Thread(MainLoop) { Name = "main", IsBackground = true };
             _mainThread.Start();
         }

@@ -20,7 +20,8 @@ namespace BelbeTro.Mobile.Tests
                 var session = SQLiteHelper.GetUserSession();
                 Assert.Equal("6f1c2a9e-3b7d-4c55-9a0e-2d8f4b1c7e01", session.UserIdGuid);
                 Assert.Equal(session.SessionId, App.CurrentUser.SessionId);
-                Assert.Equal("driver123", App.CurrentUser.Password);
+                var database = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "TreedTrackingDb.db3");
+                Assert.DoesNotContain("driver123", System.IO.File.ReadAllText(database));
                 Assert.Equal(2, App.CurrentUser.ThemeId);
                 Assert.Equal("Dana Driver", SQLiteHelper.GetCurrentUserData().DisplayName);
                 Assert.Equal(3, SQLiteHelper.GetTopMenu().MenuItems.Count);

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SQLite;
 using BelbeTro.Mobile.Code.Entities;
+using BelbeTro.Mobile.Interfaces;
 using BelbeTro.Mobile.Services;
 using BelbeTro.MobileClient.Entities;
 using Xamarin.Forms;
@@ -53,13 +54,14 @@ namespace BelbeTro.Mobile.Database
                     HeaderLogo = data.AppLogoBytes,
                     UrlCurrent = data.CurrentUser.UrlCurrent,
                     Username = data.CurrentUser.UserName,
-                    Password = password,
                     ThemeId = data.CurrentUser.DistributorThemeId,
                     Name = data.CurrentUser.DisplayName
                 };
 
                 // Save Data
                 sqlconn.Insert(token);
+                // The password goes to the phone's secure storage, not into the database file.
+                DependencyService.Get<ISecureStorage>().Set("Password", password);
                 #endregion
 
                 #region SQLSessionData
@@ -286,6 +288,7 @@ namespace BelbeTro.Mobile.Database
             {
                 User = null;
                 sqlconn.DeleteAll<SQLUser>();
+                DependencyService.Get<ISecureStorage>().Remove("Password");
                 sqlconn.DeleteAll<SQLSessionData>();
                 return true;
             }
