@@ -183,7 +183,7 @@ namespace BelbeTro.Mobile
                         // they are.
                         directToLogin = (await LoginService.Login(user.Username, DependencyService.Get<ISecureStorage>().Get("Password"), (int)BelbeTro.MobileClient.Enumerations.WebService.LogoutType.LOGOUT_REASON_SESSION_EXPIRED)).Error;
 
-                        if (directToLogin && suppressmsg)
+                        if (directToLogin && !suppressmsg)
                         {
                             await Util.OpenAlertDialogView(Util.GetLangPackEntry("user.session.expired.app", ""), "ok");
                         }

@@ -43,13 +43,17 @@ namespace BelbeTro.Mobile.Tests
             Assert.NotEqual(oldSession, App.CurrentUser.SessionId);
             Assert.True(Services.SessionService.IsSessionValid(App.CurrentUser.UserIdGuid, App.CurrentUser.SessionId).Result);
 
-            // A call that the server answers SessionInvalid, when the stored password no longer works.
+            // A call that the server answers SessionInvalid signs in again and is sent again with the new session.
             StartServer();
-            EditData(data => data["Users"][0]["Password"] = "changed");
+            EditData(data => data["Users"][0]["UnReadAlertQueueCount"] = 4);
             var page = Host.Invoke(() => ((Xamarin.Forms.NavigationPage)((Views.MenuSubViews.MasterDetailPageMain)CurrentPage).Detail).CurrentPage);
             Tap(Find<IconLabel>(page, "ico_driver"));
-            Assert.Equal("Your session has expired, please log in again.", DialogText());
-            CloseDialog();
+            WaitFor(() => Find<IconLabel>(page, "ico_alert_active").IsVisible, "the counters on the new session");
+
+            // The same, when the stored password no longer works: the refresh logs out, with no dialog.
+            StartServer();
+            EditData(data => data["Users"][0]["Password"] = "changed");
+            Tap(Find<IconLabel>(page, "ico_driver"));
             WaitFor(() => CurrentPage is LoginPage, "the login page");
             Assert.Null(App.CurrentUser);
             Assert.Null(Host.Invoke(SQLiteHelper.GetUserSession).SessionId);

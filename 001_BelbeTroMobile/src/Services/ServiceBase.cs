@@ -8,6 +8,7 @@ using BelbeTro.Mobile.Code;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using BelbeTro.Mobile.Database;
 using BelbeTro.MobileClient.Entities;
@@ -79,8 +80,9 @@ namespace BelbeTro.Mobile.Services
                                 result.Message.ToLower() == "invalidsession")
                             {
                                 await App.Refresh_DetailsAsync();
+                                // The retry carries the session id that the refresh left.
                                 if (!isretry)
-                                    result = await CallWebApi(method, urlparams, content, true);
+                                    result = await CallWebApi(method, Regex.Replace(urlparams, "sessionId=[^&]*", "sessionId=" + App.CurrentUser?.SessionId), content, true);
                             }
                         }
                     }
