@@ -50,7 +50,7 @@ namespace BelbeTro.Mobile.Services
                         }
                         catch (Exception ex)
                         {
-
+                            throw;
                         }
                     }
 
@@ -131,7 +131,7 @@ namespace BelbeTro.Mobile.Services
                         }
                         catch (Exception ex)
                         {
-
+                            throw;
                         }
                     }
 
