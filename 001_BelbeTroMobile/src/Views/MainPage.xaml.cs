@@ -21,6 +21,7 @@ namespace BelbeTro.Mobile.Views
 	{
 		bool _reloadIsRetry = false;
 		bool _showMessageIcon = false;
+		int _timerGeneration = 0;
 		static bool _lock = false;
 		string _url = "";
 		public MainPage (string url)
@@ -121,7 +122,12 @@ namespace BelbeTro.Mobile.Views
             // The tick runs every 15 seconds but counters refresh only once the counter stopwatch
             // shows a full minute, so the refresh lands between 60 and 75 seconds after the last
             // restart.
+            var generation = ++_timerGeneration;
             Device.StartTimer(new TimeSpan(0, 0, 15), () => {
+                // A later start, or the page disappearing, ends this timer; OnAppearing starts a
+                // new one.
+                if (generation != _timerGeneration)
+                    return false;
                 if (!_lock)
                 {
                     if (App.CounterStopWatch.IsRunning)
@@ -148,8 +154,6 @@ namespace BelbeTro.Mobile.Views
                         }
                     }
                 }
-                // Returning false would stop this timer for good; nothing else in this page starts
-                // it again.
                 return true; // True to continue the timer 
             });
         }
@@ -399,11 +403,13 @@ namespace BelbeTro.Mobile.Views
             // The session is checked every time the page appears, not only when App sends the
             // message.
             CheckWebViewSession();
+            BackgroundTasks();
         }
 
         //When the form hides, ensure the messagecenter subscriptions stop listening to the called functions, to free up the memory
         protected override void OnDisappearing()
         {
+            _timerGeneration++; // ends the counter timer until the page appears again
             MessagingCenter.Unsubscribe<MasterDetailPage>(this, "UpdatePadding");
             MessagingCenter.Unsubscribe<App>(this, "CheckWebViewSession");
             MessagingCenter.Unsubscribe<MasterDetailPageMain, string>(this, "UpdateUrl");
