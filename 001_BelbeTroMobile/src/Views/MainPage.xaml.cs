@@ -132,7 +132,7 @@ namespace BelbeTro.Mobile.Views
                 {
                     if (App.CounterStopWatch.IsRunning)
                     {
-                        if (App.CounterStopWatch.Elapsed.Minutes >= 1)
+                        if (App.CounterStopWatch.Elapsed.Minutes >= Settings.CounterDefaultTimespan)
                         {                         
                             // _lock is static, so it is shared by every MainPage instance; a
                             // second page's timer skips its tick while this one holds it.
@@ -140,7 +140,7 @@ namespace BelbeTro.Mobile.Views
                             // The 15 minute check uses the same minutes component, so menu, logo
                             // and langpacks refresh about every 15 to 16 minutes, piggybacking on
                             // a counter tick.
-                            var reload = App.SessionStopWatch.IsRunning && App.SessionStopWatch.Elapsed.Minutes >= 15;                            
+                            var reload = App.SessionStopWatch.IsRunning && App.SessionStopWatch.Elapsed.Minutes >= Settings.SessionDefaultTimespan;                            
                             // GetCounters is async void and returns at its first await, so _lock
                             // is released below before the server reply arrives; it only guards
                             // the check-and-restart of the stopwatches.
