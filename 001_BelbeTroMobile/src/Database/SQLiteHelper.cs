@@ -46,7 +46,7 @@ namespace BelbeTro.Mobile.Database
                 }
 
                 // Data to save
-                SQLUser token = new SQLUser()
+                SQLUser user = new SQLUser()
                 {
                     UserId = data.CurrentUser.UserId,
                     UserIdGuid = data.UserSession.UserIdGuid,
@@ -59,7 +59,7 @@ namespace BelbeTro.Mobile.Database
                 };
 
                 // Save Data
-                sqlconn.Insert(token);
+                sqlconn.Insert(user);
                 // The password goes to the phone's secure storage, not into the database file.
                 DependencyService.Get<ISecureStorage>().Set("Password", password);
                 #endregion

@@ -30,12 +30,12 @@ namespace BelbeTro.Mobile.Services
                 {
                     url = string.Format("{0}{1}{2}", Settings.BaseUrl, WebApiUrls.GetUrl(method), urlparams);
 
-                    var request = await client.PostAsync(url, content);
+                    var httpResponse = await client.PostAsync(url, content);
 
                     var dataset = false;
                     try
                     {
-                        response = GzipDecompression.Decompress(request.Content.ReadAsStreamAsync());
+                        response = GzipDecompression.Decompress(httpResponse.Content.ReadAsStreamAsync());
                         dataset = true;
                     }
                     catch (Exception ex)
@@ -46,7 +46,7 @@ namespace BelbeTro.Mobile.Services
                     {
                         try
                         {
-                            response = await request.Content.ReadAsStringAsync();
+                            response = await httpResponse.Content.ReadAsStringAsync();
                         }
                         catch (Exception ex)
                         {
@@ -54,10 +54,10 @@ namespace BelbeTro.Mobile.Services
                         }
                     }
 
-                    result.Error = !request.IsSuccessStatusCode;
+                    result.Error = !httpResponse.IsSuccessStatusCode;
 
                     App.StartStopWatches();
-                    if (request.IsSuccessStatusCode)
+                    if (httpResponse.IsSuccessStatusCode)
                     {
                         result.Message = response;
                         var maintenancemode = string.IsNullOrEmpty(response) ? null : MaintenanceModeResult(response);
@@ -111,12 +111,12 @@ namespace BelbeTro.Mobile.Services
                 {
                     url = string.Format("{0}{1}{2}", Settings.BaseUrl, WebApiUrls.GetUrl(method), urlparams);
 
-                    var request = await client.GetAsync(url);
+                    var httpResponse = await client.GetAsync(url);
 
                     var dataset = false;
                     try
                     {
-                        response = GzipDecompression.Decompress(request.Content.ReadAsStreamAsync());
+                        response = GzipDecompression.Decompress(httpResponse.Content.ReadAsStreamAsync());
                         dataset = true;
                     }
                     catch (Exception ex)
@@ -127,7 +127,7 @@ namespace BelbeTro.Mobile.Services
                     {
                         try
                         {
-                            response = await request.Content.ReadAsStringAsync();
+                            response = await httpResponse.Content.ReadAsStringAsync();
                         }
                         catch (Exception ex)
                         {
@@ -135,10 +135,10 @@ namespace BelbeTro.Mobile.Services
                         }
                     }
 
-                    result.Error = !request.IsSuccessStatusCode;
+                    result.Error = !httpResponse.IsSuccessStatusCode;
 
                     App.StartStopWatches();
-                    if (request.IsSuccessStatusCode)
+                    if (httpResponse.IsSuccessStatusCode)
                     {
                         result.Message = response;
                     }

@@ -29,11 +29,11 @@ namespace BelbeTro.Mobile.Views
         {
             // The hyphen is added only when a style is set: "blue" gives "version-label-blue",
             // while empty gives "version-label".
-            string o = string.IsNullOrEmpty(Settings.LoginPageStyle) ? "" : "-";
-            lblVersion.StyleClass = new System.Collections.Generic.List<string>() { $"version-label{o}{ Settings.LoginPageStyle }" };
-            lblForgotPassword.StyleClass = new System.Collections.Generic.List<string>() { $"forgotten-password{o}{ Settings.LoginPageStyle }" };
-            entryUsername.StyleClass = new System.Collections.Generic.List<string>() { $"logon-entry{o}{ Settings.LoginPageStyle }" };
-            entryPassword.StyleClass = new System.Collections.Generic.List<string>() { $"logon-entry{o}{ Settings.LoginPageStyle }" };
+            string separator = string.IsNullOrEmpty(Settings.LoginPageStyle) ? "" : "-";
+            lblVersion.StyleClass = new System.Collections.Generic.List<string>() { $"version-label{separator}{ Settings.LoginPageStyle }" };
+            lblForgotPassword.StyleClass = new System.Collections.Generic.List<string>() { $"forgotten-password{separator}{ Settings.LoginPageStyle }" };
+            entryUsername.StyleClass = new System.Collections.Generic.List<string>() { $"logon-entry{separator}{ Settings.LoginPageStyle }" };
+            entryPassword.StyleClass = new System.Collections.Generic.List<string>() { $"logon-entry{separator}{ Settings.LoginPageStyle }" };
         }
 
         private void UpdateEnvironmentString()
@@ -69,11 +69,11 @@ namespace BelbeTro.Mobile.Views
         }
         private void UpdateTheme()
         {
-            var stream = typeof(LoginPage).GetTypeInfo().Assembly;
+            var assembly = typeof(LoginPage).GetTypeInfo().Assembly;
             string path = "BelbeTro.Mobile.Content.Css.Output.Compiled.logon.css";
             // The name must match the embedded resource exactly. A null stream makes the
             // StreamReader constructor throw, so the page cannot be built.
-            using (Stream s = stream.GetManifestResourceStream(path))
+            using (Stream s = assembly.GetManifestResourceStream(path))
             using (StreamReader sr = new StreamReader(s))
             {
                 this.Resources.Add(StyleSheet.FromReader(sr));

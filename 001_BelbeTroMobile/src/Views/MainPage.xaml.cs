@@ -32,13 +32,13 @@ namespace BelbeTro.Mobile.Views
 
             SetHeaderLogo();
             this.GetCounters(false);
-            MobileUser _user = SQLiteHelper.GetCurrentUserData(); // get user data
+            MobileUser user = SQLiteHelper.GetCurrentUserData(); // get user data
             // The message icon is hidden by default in the XAML and is only shown here; user type
             // 16 never gets it, and a user of type 10 who cannot impersonate never gets it either.
-            if (_user.ImpersonationSettings == null || _user.ImpersonationSettings.CanImpersonate
-                || (!_user.ImpersonationSettings.CanImpersonate && _user.UserTypeId != 10))
+            if (user.ImpersonationSettings == null || user.ImpersonationSettings.CanImpersonate
+                || (!user.ImpersonationSettings.CanImpersonate && user.UserTypeId != 10))
             {
-                if (_user.UserTypeId != 16)
+                if (user.UserTypeId != 16)
                 {
                     _showMessageIcon = true;
                     ico_msg.IsVisible = true;
@@ -47,7 +47,7 @@ namespace BelbeTro.Mobile.Views
 
             // The driver allocation icon is likewise hidden by default and is only shown for user
             // type 5.
-            if (_user.UserTypeId == 5)
+            if (user.UserTypeId == 5)
             {
                 ico_driver.IsVisible = true;
             }
