@@ -236,8 +236,6 @@ namespace BelbeTro.Mobile
             catch (Exception ex)
             {
             }
-            if (position == null)
-                return null;
             return position;
         }
         public static async Task<bool> CheckLocationPermission()

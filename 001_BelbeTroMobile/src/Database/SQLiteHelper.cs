@@ -153,8 +153,7 @@ namespace BelbeTro.Mobile.Database
             {
                 // Retrieve Session Data
                 SQLSessionData session = sqlconn.Table<SQLSessionData>().FirstOrDefault();
-                var temp = JsonConvert.SerializeObject(data);
-                session.TopMenu = temp;
+                session.TopMenu = JsonConvert.SerializeObject(data);
                 if (TableExists("SQLSessionData", sqlconn))
                     sqlconn.DeleteAll<SQLSessionData>();
                 // Save Data

@@ -44,14 +44,7 @@ namespace BelbeTro.Mobile.Services
                     }
                     if (!dataset)
                     {
-                        try
-                        {
-                            response = await httpResponse.Content.ReadAsStringAsync();
-                        }
-                        catch (Exception ex)
-                        {
-                            throw;
-                        }
+                        response = await httpResponse.Content.ReadAsStringAsync();
                     }
 
                     result.Error = !httpResponse.IsSuccessStatusCode;
@@ -125,14 +118,7 @@ namespace BelbeTro.Mobile.Services
                     }
                     if (!dataset)
                     {
-                        try
-                        {
-                            response = await httpResponse.Content.ReadAsStringAsync();
-                        }
-                        catch (Exception ex)
-                        {
-                            throw;
-                        }
+                        response = await httpResponse.Content.ReadAsStringAsync();
                     }
 
                     result.Error = !httpResponse.IsSuccessStatusCode;

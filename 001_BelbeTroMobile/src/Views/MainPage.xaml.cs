@@ -250,12 +250,11 @@ namespace BelbeTro.Mobile.Views
         private async void GetCounters(bool includeMenu = false, bool includeLangpacks = false)
         {
 
-            CounterEntity counter = new CounterEntity();
             MobileUser user = SQLiteHelper.GetCurrentUserData();
 
             // The server call is made with the session id held before the refresh; the returned
             // counter carries the session id that is current now.
-            counter = await SessionService.RefreshCounter(App.CurrentUser.UserIdGuid, App.CurrentUser.SessionId ,"", includeMenu, includeLangpacks);
+            var counter = await SessionService.RefreshCounter(App.CurrentUser.UserIdGuid, App.CurrentUser.SessionId ,"", includeMenu, includeLangpacks);
 
             if (counter != null)
             {
@@ -269,7 +268,7 @@ namespace BelbeTro.Mobile.Views
                     var javascript = String.Format("AppSessionChanged('{0}', '{1}', '{2}')", App.CurrentUser.UserIdGuid, sessionid, App.CurrentUser.SessionId);
                     // The injected call is not awaited, so its result and any failure are not
                     // observed here.
-                    var retval = mp_webview.InjectJavascriptAsync(javascript).ConfigureAwait(false);
+                    _ = mp_webview.InjectJavascriptAsync(javascript);
                 }
 
                 SetIconColours(counter.UnreadMessageCount, counter.UnReadAlertQueueCount);
@@ -570,7 +569,7 @@ namespace BelbeTro.Mobile.Views
             }
 
             var returnObj = Newtonsoft.Json.JsonConvert.SerializeObject(ro);
-            AppPushHandler(returnObj.ToString());
+            AppPushHandler(returnObj);
             // The permission dialog is shown after the reply is queued, so the page script hears
             // about the failure without waiting for the user.
             Device.BeginInvokeOnMainThread(async () => {
@@ -639,8 +638,7 @@ namespace BelbeTro.Mobile.Views
             {
                 if (await Util.CheckStoragePermission())
                 {
-                    AttachmentEntity attachmentEntity = new AttachmentEntity();
-                    attachmentEntity = await SessionService.GetAttachment(aid, App.CurrentUser.UserIdGuid, App.CurrentUser.SessionId, isPointAttachment);
+                    var attachmentEntity = await SessionService.GetAttachment(aid, App.CurrentUser.UserIdGuid, App.CurrentUser.SessionId, isPointAttachment);
 
                     if (attachmentEntity != null)
                     {
@@ -689,7 +687,7 @@ namespace BelbeTro.Mobile.Views
             // The page is always told the download finished, with Success true and the id as a
             // string, even after an error dialog, so the site can clear its waiting state.
             var returnObj = Newtonsoft.Json.JsonConvert.SerializeObject(new ReturnObject() { Action= "DownloadAttachmentReturn", Object=new { aid = aid.ToString() }, Success=true });
-            AppPushHandler(returnObj.ToString());
+            AppPushHandler(returnObj);
         }
         #endregion
     }
